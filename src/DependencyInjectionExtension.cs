@@ -17,6 +17,9 @@ namespace DRALAVAN.Lib.Wechat
         public static IServiceCollection AddWechatMP(this IServiceCollection services, IConfiguration configuration)
         {
             services.AddDistributedMemoryCache();
+            services.AddMemoryCache();
+            // The official-account service calls relative URLs on the client named "Wechat".
+            services.AddHttpClient("Wechat", client => client.BaseAddress = new Uri(WechatConts.WECHAT_MP_API_ROOT));
             services.AddScoped<IWechatMPService, WechatMPService>();
             return services;
         }

@@ -5,7 +5,7 @@ namespace DRALAVAN.Lib.Wechat
     /// </summary>
     public static class WechatConts
     {
-        public const string WECHAT_MP_API_ROOT = "";
+        public const string WECHAT_MP_API_ROOT = "https://api.weixin.qq.com";
         /// <summary>
         /// Absolute URL, so the default unnamed HttpClient can call it.
         /// </summary>

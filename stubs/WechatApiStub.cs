@@ -1,0 +1,90 @@
+// Stand-in for WeChat's API servers, which can't be reached from these machines. It is not part of
+// the library: a caller plugs it in as the primary handler of the library's HTTP clients, e.g.
+// services.ConfigureHttpClientDefaults(b => b.ConfigurePrimaryHttpMessageHandler(() => stub)).
+// It keeps registered apps and what it issued in memory and answers as WeChat does: HTTP 200 with
+// errcode and errmsg on errors, 404 for another host or path.
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Web;
+
+namespace DRALAVAN.Lib.Wechat.Stubs
+{
+    public class WechatApiStub : HttpMessageHandler
+    {
+        private const string HOST = "api.weixin.qq.com";
+        private const int EXPIRES_IN = 7200;
+
+        private readonly ConcurrentDictionary<string, string> _secrets = new();
+        // access token -> app id
+        private readonly ConcurrentDictionary<string, string> _accessTokens = new();
+        // ticket -> app id
+        private readonly ConcurrentDictionary<string, string> _tickets = new();
+
+        public ICollection<string> IssuedAccessTokens => _accessTokens.Keys;
+        public ICollection<string> IssuedTickets => _tickets.Keys;
+
+        public WechatApiStub AddApp(string appId, string secret)
+        {
+            _secrets[appId] = secret;
+            return this;
+        }
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var uri = request.RequestUri;
+            var query = HttpUtility.ParseQueryString(uri.Query);
+            object body = uri.Host != HOST ? null : uri.AbsolutePath switch
+            {
+                "/cgi-bin/token" => Token(query["grant_type"], query["appid"], query["secret"]),
+                "/cgi-bin/ticket/getticket" => Ticket(query["access_token"]),
+                _ => null
+            };
+            return Task.FromResult(body == null
+                ? new HttpResponseMessage(HttpStatusCode.NotFound)
+                : new HttpResponseMessage(HttpStatusCode.OK) { Content = JsonContent.Create(body) });
+        }
+
+        private object Token(string grantType, string appId, string secret)
+        {
+            if (grantType != "client_credential")
+            {
+                return Error(40002, "invalid grant_type");
+            }
+            if (!IsApp(appId, secret))
+            {
+                return Error(40001, "invalid credential");
+            }
+            var token = NewToken();
+            _accessTokens[token] = appId;
+            return new { access_token = token, expires_in = EXPIRES_IN };
+        }
+
+        private object Ticket(string accessToken)
+        {
+            if (accessToken == null || !_accessTokens.TryGetValue(accessToken, out var appId))
+            {
+                return Error(40001, "invalid credential, access_token is invalid or not latest");
+            }
+            var ticket = NewToken();
+            _tickets[ticket] = appId;
+            return new { errcode = 0, errmsg = "ok", ticket, expires_in = EXPIRES_IN };
+        }
+
+        private bool IsApp(string appId, string secret)
+        {
+            return appId != null && _secrets.TryGetValue(appId, out var known) && known == secret;
+        }
+
+        private static string NewToken()
+        {
+            return Convert.ToBase64String(RandomNumberGenerator.GetBytes(24)).Replace('+', '-').Replace('/', '_');
+        }
+
+        private static object Error(int code, string message)
+        {
+            return new { errcode = code, errmsg = message };
+        }
+    }
+}
