@@ -2,11 +2,13 @@
 // the library: a caller plugs it in as the primary handler of the library's HTTP clients, e.g.
 // services.ConfigureHttpClientDefaults(b => b.ConfigurePrimaryHttpMessageHandler(() => stub)).
 // It keeps registered apps and what it issued in memory and answers as WeChat does: HTTP 200 with
-// errcode and errmsg on errors, 404 for another host or path.
+// errcode and errmsg on errors, 404 for another host or path. Login and Encrypt stand in for the
+// phone's side of a mini-program: wx.login's code, and the user data the client receives encrypted.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
+using System.Text;
 using System.Web;
 
 namespace DRALAVAN.Lib.Wechat.Stubs
@@ -21,6 +23,12 @@ namespace DRALAVAN.Lib.Wechat.Stubs
         private readonly ConcurrentDictionary<string, string> _accessTokens = new();
         // ticket -> app id
         private readonly ConcurrentDictionary<string, string> _tickets = new();
+        // login code -> app id and user, removed when used
+        private readonly ConcurrentDictionary<string, (string AppId, string User)> _codes = new();
+        // app id and user -> openid
+        private readonly ConcurrentDictionary<(string AppId, string User), string> _openIds = new();
+        // openid -> latest session key
+        private readonly ConcurrentDictionary<string, string> _sessionKeys = new();
 
         public ICollection<string> IssuedAccessTokens => _accessTokens.Keys;
         public ICollection<string> IssuedTickets => _tickets.Keys;
@@ -31,6 +39,28 @@ namespace DRALAVAN.Lib.Wechat.Stubs
             return this;
         }
 
+        /// <summary>
+        /// A fresh login code for the user of the app, as wx.login gives the client one.
+        /// </summary>
+        public string Login(string appId, string user)
+        {
+            var code = NewToken();
+            _codes[code] = (appId, user);
+            return code;
+        }
+
+        /// <summary>
+        /// The JSON encrypted with AES-128-CBC and PKCS7 under the user's latest session key, as
+        /// base64 data and IV.
+        /// </summary>
+        public (string Data, string Iv) Encrypt(string openId, string json)
+        {
+            using var aes = Aes.Create();
+            aes.Key = Convert.FromBase64String(_sessionKeys[openId]);
+            var iv = RandomNumberGenerator.GetBytes(16);
+            return (Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes(json), iv)), Convert.ToBase64String(iv));
+        }
+
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             var uri = request.RequestUri;
@@ -39,6 +69,7 @@ namespace DRALAVAN.Lib.Wechat.Stubs
             {
                 "/cgi-bin/token" => Token(query["grant_type"], query["appid"], query["secret"]),
                 "/cgi-bin/ticket/getticket" => Ticket(query["access_token"]),
+                "/sns/jscode2session" => Code2Session(query["appid"], query["secret"], query["js_code"]),
                 _ => null
             };
             return Task.FromResult(body == null
@@ -70,6 +101,22 @@ namespace DRALAVAN.Lib.Wechat.Stubs
             var ticket = NewToken();
             _tickets[ticket] = appId;
             return new { errcode = 0, errmsg = "ok", ticket, expires_in = EXPIRES_IN };
+        }
+
+        private object Code2Session(string appId, string secret, string jsCode)
+        {
+            if (!IsApp(appId, secret))
+            {
+                return Error(40001, "invalid credential");
+            }
+            if (jsCode == null || !_codes.TryRemove(jsCode, out var login) || login.AppId != appId)
+            {
+                return Error(40029, "invalid code");
+            }
+            var openId = _openIds.GetOrAdd(login, _ => "o" + NewToken());
+            var sessionKey = Convert.ToBase64String(RandomNumberGenerator.GetBytes(16));
+            _sessionKeys[openId] = sessionKey;
+            return new { openid = openId, session_key = sessionKey };
         }
 
         private bool IsApp(string appId, string secret)

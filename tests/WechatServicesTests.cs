@@ -1,4 +1,6 @@
+using System.Text.Json.Serialization;
 using DRALAVAN.Lib.Wechat.Dtos;
+using DRALAVAN.Lib.Wechat.MiniProgram;
 using DRALAVAN.Lib.Wechat.MP;
 using DRALAVAN.Lib.Wechat.Stubs;
 using Microsoft.Extensions.DependencyInjection;
@@ -24,6 +26,16 @@ namespace DRALAVAN.Lib.Wechat.Tests
         }
 
         private IWechatMPService MP => _provider.GetRequiredService<IWechatMPService>();
+        private IWechatMiniProgramService Mini => _provider.GetRequiredService<IWechatMiniProgramService>();
+
+        private class UserInfo
+        {
+            [JsonPropertyName("nickName")]
+            public string NickName { get; set; }
+
+            [JsonPropertyName("city")]
+            public string City { get; set; }
+        }
 
         [Fact]
         public async Task GetAccessToken_IssuesOncePerAppId()
@@ -60,6 +72,32 @@ namespace DRALAVAN.Lib.Wechat.Tests
             Assert.Equal(0, ticket.ErrorCode);
             Assert.Equal(_stub.IssuedTickets.Single(), ticket.Ticket);
             Assert.Equal(ticket.Ticket, again.Ticket);
+        }
+
+        [Fact]
+        public async Task Auth_CachesSessionKey_AndRejectsUsedCode()
+        {
+            var code = _stub.Login("wx1", "alice");
+            var session = await Mini.Auth(new WechatMiniAuthRequest { AppId = "wx1", AppSecret = "secret1", Code = code });
+
+            Assert.Equal(0, session.ErrorCode);
+            Assert.NotNull(session.OpenId);
+            Assert.Equal(session.SessionKey, await Mini.GetSessionKey(session.OpenId));
+
+            var reused = await Mini.Auth(new WechatMiniAuthRequest { AppId = "wx1", AppSecret = "secret1", Code = code });
+            Assert.Equal(40029, reused.ErrorCode);
+            Assert.Null(reused.OpenId);
+            Assert.Null(reused.SessionKey);
+        }
+
+        [Fact]
+        public async Task ExtractData_DecryptsWithCachedSessionKey()
+        {
+            var session = await Mini.Auth(new WechatMiniAuthRequest { AppId = "wx1", AppSecret = "secret1", Code = _stub.Login("wx1", "bob") });
+            var (data, iv) = _stub.Encrypt(session.OpenId, "{\"nickName\":\"鲍勃\",\"city\":\"Shenzhen\"}");
+
+            var user = await Mini.ExtractData<UserInfo>(new WechatMiniExtractDataRequest { OpenId = session.OpenId, Data = data, Iv = iv });
+            Assert.Equal(("鲍勃", "Shenzhen"), (user.NickName, user.City));
         }
     }
 }
