@@ -15,7 +15,7 @@ namespace DRALAVAN.Lib.Wechat.Stubs
 {
     public class WechatApiStub : HttpMessageHandler
     {
-        private const string HOST = "api.weixin.qq.com";
+        private static readonly string HOST = new Uri(WechatConts.WECHAT_MP_API_ROOT).Host;
         private const int EXPIRES_IN = 7200;
 
         private readonly ConcurrentDictionary<string, string> _secrets = new();
