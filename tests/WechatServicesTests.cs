@@ -98,6 +98,21 @@ namespace DRALAVAN.Lib.Wechat.Tests
 
             var user = await Mini.ExtractData<UserInfo>(new WechatMiniExtractDataRequest { OpenId = session.OpenId, Data = data, Iv = iv });
             Assert.Equal(("鲍勃", "Shenzhen"), (user.NickName, user.City));
+
+            // An openid with no cached session gives null rather than a crash.
+            Assert.Null(await Mini.GetSessionKey("o-unknown"));
+            Assert.Null(await Mini.ExtractData<UserInfo>(new WechatMiniExtractDataRequest { OpenId = "o-unknown", Data = data, Iv = iv }));
+        }
+
+        [Fact]
+        public async Task AddWechatMP_AloneServesAccessTokens()
+        {
+            var services = new ServiceCollection().AddWechatMP(null);
+            services.ConfigureHttpClientDefaults(b => b.ConfigurePrimaryHttpMessageHandler(() => _stub));
+            var mp = services.BuildServiceProvider().GetRequiredService<IWechatMPService>();
+
+            var token = await mp.GetAccessToken(new WechatAccessTokenRequest { AppId = "wx1", AppSecret = "secret1" });
+            Assert.Contains(token.AccessToken, _stub.IssuedAccessTokens);
         }
     }
 }

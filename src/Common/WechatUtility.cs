@@ -52,7 +52,7 @@ namespace DRALAVAN.Lib.Wechat.Common
         /// </summary>
         public static string Decrypt(byte[] byte_encryptedData, string sessionKey,string iv)
         {
-            Aes aes = Aes.Create();
+            using Aes aes = Aes.Create();
             aes.Mode = CipherMode.CBC;
             aes.BlockSize = 128;
             aes.Padding = PaddingMode.PKCS7;
@@ -62,7 +62,7 @@ namespace DRALAVAN.Lib.Wechat.Common
 
             aes.IV = byte_iv;
             aes.Key = byte_sessionKey;
-            ICryptoTransform cTransform = aes.CreateDecryptor();
+            using ICryptoTransform cTransform = aes.CreateDecryptor();
             // A wrong key or IV usually fails here with CryptographicException because of bad
             // padding.
             byte[] resultArray = cTransform.TransformFinalBlock(byte_encryptedData, 0, byte_encryptedData.Length);

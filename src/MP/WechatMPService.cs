@@ -75,7 +75,10 @@ namespace DRALAVAN.Lib.Wechat.MP
             var content = await client.GetStringAsync(url);
             _logger.LogDebug("jsapi ticket response received for " + appId);
             var resp = JsonSerializer.Deserialize<WechatJsApiTicketResponse>(content);
-      
+            if (resp.ErrorCode != 0)
+            {
+                throw new HttpRequestException(resp.ErrorMessage);
+            }
             _cache.Set(key, resp, TimeSpan.FromSeconds(resp.ExpiresIn));
             return resp;
         }

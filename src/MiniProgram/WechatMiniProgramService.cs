@@ -64,29 +64,34 @@ namespace DRALAVAN.Lib.Wechat.MiniProgram
         }
 
         /// <summary>
-        /// Returns the UTF-8 text stored by Auth for this openid.
+        /// Returns the UTF-8 text stored by Auth for this openid, or null when none is cached.
         /// </summary>
         public async Task<string> GetSessionKey(string openid)
         {
             var val =  await _cache.GetAsync("w_" + openid + "_session");
-            return Encoding.UTF8.GetString(val);
+            return val == null ? null : Encoding.UTF8.GetString(val);
 
         }
         /// <summary>
-        /// Deserializes the decrypted JSON into T.
+        /// Deserializes the decrypted JSON into T, or returns null when no session is cached.
         /// </summary>
         public async Task<T> ExtractData<T>(WechatMiniExtractDataRequest model) where T : class
         {
             var str =  await ExtractData(model);
-            return JsonSerializer.Deserialize<T>(str);
+            return str == null ? null : JsonSerializer.Deserialize<T>(str);
         }
 
         /// <summary>
-        /// Requires an earlier Auth for the same openid within the two-hour cache window.
+        /// Requires an earlier Auth for the same openid within the two-hour cache window, and
+        /// returns null without one.
         /// </summary>
         public async Task<string> ExtractData(WechatMiniExtractDataRequest model)
         {
             string sessionKey  = await GetSessionKey(model.OpenId);
+            if (sessionKey == null)
+            {
+                return null;
+            }
             return WechatUtility.Decrypt(model.Data, sessionKey, model.Iv);
 
         }
