@@ -18,7 +18,7 @@ namespace DRALAVAN.Lib.Wechat.Dtos
         SUCCESS = 0,
         //40001 	AppSecret错误或者AppSecret不属于这个公众号，请开发者确认AppSecret的正确性 	invalid credential, 
         [Description("AppSecret错误或者AppSecret不属于这个公众号，请开发者确认AppSecret的正确性")]
-        RESUMER_ERROR = 40001,
+        CREDENTIAL_ERROR = 40001,
         //40002 	请确保grant_type字段值为client_credential 	invalid grant_type 
         [Description("请确保grant_type字段值为client_credential")]
         GRANT_TYPE_ERROR = 40002,
