@@ -10,6 +10,7 @@ using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
+using DRALAVAN.Lib.Wechat.Dtos;
 
 namespace DRALAVAN.Lib.Wechat.Stubs
 {
@@ -81,11 +82,11 @@ namespace DRALAVAN.Lib.Wechat.Stubs
         {
             if (grantType != "client_credential")
             {
-                return Error(40002, "invalid grant_type");
+                return Error((int)WechatError.GRANT_TYPE_ERROR, "invalid grant_type");
             }
             if (!IsApp(appId, secret))
             {
-                return Error(40001, "invalid credential");
+                return Error((int)WechatError.CREDENTIAL_ERROR, "invalid credential");
             }
             var token = NewToken();
             _accessTokens[token] = appId;
@@ -96,7 +97,7 @@ namespace DRALAVAN.Lib.Wechat.Stubs
         {
             if (accessToken == null || !_accessTokens.TryGetValue(accessToken, out var appId))
             {
-                return Error(40001, "invalid credential, access_token is invalid or not latest");
+                return Error((int)WechatError.CREDENTIAL_ERROR, "invalid credential, access_token is invalid or not latest");
             }
             var ticket = NewToken();
             _tickets[ticket] = appId;
@@ -107,7 +108,7 @@ namespace DRALAVAN.Lib.Wechat.Stubs
         {
             if (!IsApp(appId, secret))
             {
-                return Error(40001, "invalid credential");
+                return Error((int)WechatError.CREDENTIAL_ERROR, "invalid credential");
             }
             if (jsCode == null || !_codes.TryRemove(jsCode, out var login) || login.AppId != appId)
             {
