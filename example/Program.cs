@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace DRALAVAN.Lib.Wechat.Example
 {
     /// <summary>
-    /// Runs each job once against the stand-in for WeChat's servers, not against WeChat.
+    /// Runs each operation once against the stand-in for WeChat's servers, not against WeChat.
     /// </summary>
     public static class Program
     {
